@@ -114,7 +114,7 @@ namespace UnityEngine
                 foreach (var veld in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     var motor = t.Namespace == "UnityEngine";
-                    if (veld.IsNotSerialized || veld.IsInitOnly) continue;
+                    if (veld.IsDefined(typeof(NonSerializedAttribute), false) || veld.IsInitOnly) continue;
                     if (!motor && !veld.IsPublic && veld.GetCustomAttribute<SerializeField>() == null) continue;
                     veld.SetValue(doel, Vertaal(veld.GetValue(bron), kaart));
                 }

@@ -162,9 +162,11 @@ public class EnvMan : MonoBehaviour
 {
     public static EnvMan instance;
 
+#pragma warning disable CS0169, CS0414 // read and written through reflection, as the plug-in does
     private bool m_debugTimeOfDay;
     private float m_debugTime = 0.5f;
     private string m_debugEnv = "";
+#pragma warning restore CS0169, CS0414
 }
 
 public class ZoneSystem : MonoBehaviour
