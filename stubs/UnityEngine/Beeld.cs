@@ -147,7 +147,6 @@ namespace Unity.Collections
 
         public NativeArray(T[] array) => data = array;
 
-        public int Length => data.Length;
         public T[] ToArray() => (T[])data.Clone();
         public void Dispose() => data = null;
     }

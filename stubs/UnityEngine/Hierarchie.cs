@@ -28,8 +28,6 @@ namespace UnityEngine
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => base.GetHashCode();
 
-        public static T Instantiate<T>(T original) where T : Object => Kopieer(original, null, false, null);
-
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             Kopieer(original, parent, worldPositionStays, null);
 
@@ -222,11 +220,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => ouder;
-            set => SetParent(value, true);
-        }
+        public Transform parent => ouder;
 
         public Vector3 position
         {

@@ -194,9 +194,7 @@ namespace UnityEngine
         public void SetFloat(string naam, float waarde) => getallen[naam] = waarde;
         public Vector4 GetVector(string naam) => vectoren.TryGetValue(naam, out var v) ? v : default;
         public void SetVector(string naam, Vector4 waarde) => vectoren[naam] = waarde;
-        public void EnableKeyword(string sleutel) => sleutelwoorden.Add(sleutel);
         public void DisableKeyword(string sleutel) => sleutelwoorden.Remove(sleutel);
-        public bool IsKeywordEnabled(string sleutel) => sleutelwoorden.Contains(sleutel);
 
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Color color { get => GetVector("_Color"); set => SetVector("_Color", value); }
