@@ -109,13 +109,15 @@ namespace UnityEngine
         private static void KopieerVelden(Component bron, Component doel, Dictionary<Object, Object> kaart)
         {
             for (var t = bron.GetType(); t != typeof(Component); t = t.BaseType)
+            {
+                var motor = t.Namespace == "UnityEngine"; // the engine's own components copy their whole state
                 foreach (var veld in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    var motor = t.Namespace == "UnityEngine";
                     if (veld.IsDefined(typeof(NonSerializedAttribute), false) || veld.IsInitOnly) continue;
                     if (!motor && !veld.IsPublic && veld.GetCustomAttribute<SerializeField>() == null) continue;
                     veld.SetValue(doel, Vertaal(veld.GetValue(bron), kaart));
                 }
+            }
         }
 
         private static object Vertaal(object waarde, Dictionary<Object, Object> kaart)
