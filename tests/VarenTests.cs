@@ -11,9 +11,15 @@ namespace Drakenschip.Tests
         [Fact]
         public void AlleenDeBotsvormenVanHetModelEnDeWerkstukkenBotsen()
         {
-            var schip = Haven.Plaats(Haven.Start());
+            var prefab = Haven.Start();
+            Haven.Deel(prefab, "Romp").gameObject.AddComponent<BoxCollider>(); // een botsvorm van het plaatwerk zelf
+            var schip = Haven.Plaats(prefab);
 
             var botsvormen = schip.GetComponentsInChildren<Collider>(true);
+            Assert.False(Haven.Deel(schip, "Romp").GetComponent<Collider>().enabled);
+            Assert.True(Haven.Deel(schip, "Stuurplek").GetComponent<Collider>().enabled);
+            Assert.True(Haven.Deel(schip, "Kist").GetComponent<Collider>().enabled);
+            Assert.True(Haven.Deel(schip, "Zitplek_1").GetComponent<Collider>().enabled);
             Assert.All(botsvormen.Where(c => c.name.StartsWith("Botsing_")), c => Assert.True(c.enabled));
             Assert.All(botsvormen.Where(c => c.name == "collider"), c => Assert.False(c.enabled));
             Assert.True(schip.GetComponent<Ship>().m_floatCollider.enabled);

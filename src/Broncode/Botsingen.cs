@@ -39,6 +39,10 @@ namespace Drakenschip
                     {
                         col.enabled = true;
                     }
+                    else if (!col.isTrigger && !HeeftFunctie(col))
+                    {
+                        col.enabled = false;
+                    }
                 }
                 else if (col.isTrigger)
                 {
@@ -69,7 +73,9 @@ namespace Drakenschip
         private bool HeeftFunctie(Collider col)
         {
             return Eigen(col.GetComponentInParent<ShipControlls>())
+                || Eigen(col.GetComponentInParent<StuurGreep>())
                 || Eigen(col.GetComponentInParent<Container>())
+                || Eigen(col.GetComponentInParent<KistGreep>())
                 || Eigen(col.GetComponentInParent<Ladder>())
                 || Eigen(col.GetComponentInParent<Chair>());
         }
