@@ -32,17 +32,10 @@ namespace Drakenschip
             Collider[] werfAlles = GetComponentsInChildren<Collider>(true);
             foreach (Collider col in werfAlles)
             {
-                if (col.transform.IsChildOf(plaatwerk))
+                if (col.transform.IsChildOf(plaatwerk) && col.name.StartsWith("Botsing_"))
                 {
                     // Bordstukken: alleen de botsvormen 'Botsing_*' gaan aan.
-                    if (col.name.StartsWith("Botsing_"))
-                    {
-                        col.enabled = true;
-                    }
-                    else if (!col.isTrigger && !HeeftFunctie(col))
-                    {
-                        col.enabled = false;
-                    }
+                    col.enabled = true;
                 }
                 else if (col.isTrigger)
                 {
