@@ -336,7 +336,7 @@ namespace Drakenschip
             }
             schip.AddComponent<Botsingen>();
 
-            // 3.2 One seat per rowing bench
+            // One seat per rowing bench
             var zitplekken = 0;
             foreach (var t in model.GetComponentsInChildren<Transform>(true))
             {
@@ -363,7 +363,7 @@ namespace Drakenschip
                 stuurplek.gameObject.AddComponent<StuurGreep>();
             }
 
-            // 3.3 Sea chest: the Longship's Container is our storage
+            // Sea chest: the Longship's Container is our storage
             var longshipKist = schip.GetComponentInChildren<Container>(true);
             var kist = Zoek(model, "Kist");
             if (longshipKist != null && kist != null)
@@ -382,7 +382,7 @@ namespace Drakenschip
             if (deksel != null)
                 deksel.gameObject.AddComponent<KistDeksel>();
 
-            // 3.4 Bow station at the dragon head
+            // Bow station at the dragon head
             var boegPlek = Zoek(model, "Boegplek");
             if (boegPlek != null)
             {
@@ -393,7 +393,7 @@ namespace Drakenschip
                 stoel.m_useDistance = 3f;
             }
 
-            // 3.5 The mast step is placed under the Longship's mast
+            // The mast step is placed under the Longship's mast
             var mastvoet = Zoek(model, "Mastvoet");
             var mastbalk = Zoek(model, "Mastbalk");
             var oudeMast = ship.m_mastObject != null ? ZoekMesh(ship.m_mastObject.transform, "mast") : null;
@@ -414,7 +414,7 @@ namespace Drakenschip
                 ZetKernhoutMast(schip, ship, model, oudeMast, mast, dek.y, schaal);
             }
 
-            // 3.6 Ladders: the Longship's own ladders are switched off, ours on both flanks take over
+            // Ladders: the Longship's own ladders are switched off, ours on both flanks take over
             foreach (var l in schip.GetComponentsInChildren<Ladder>(true))
                 if (!l.transform.IsChildOf(model))
                     l.gameObject.SetActive(false);
@@ -437,7 +437,7 @@ namespace Drakenschip
                 ladderS++;
             }
 
-            // 3.7 Our water mask replaces the Longship's
+            // Our water mask replaces the Longship's
             var masker = Zoek(model, "Watermasker");
             if (masker != null && oudMasker != null)
             {
@@ -594,7 +594,7 @@ namespace Drakenschip
                            (lengte + 0.5f).ToString("0.0") + " m, gloss from " + (kern != null ? kern.name : "not found"));
         }
 
-        // 8.8 Moves the Longship's rope points onto our model: points above the top of our mast and close
+        // Moves the Longship's rope points onto our model: points above the top of our mast and close
         // to it go to the mast top; other points that stick out past the dragon's mesh at their height
         // are moved to just outside the nearest vertex of that mesh.
         private void VerlegTouwen(GameObject schip, Transform model)
