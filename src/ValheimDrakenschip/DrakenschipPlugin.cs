@@ -225,7 +225,7 @@ namespace Drakenschip
             // Only the sail, the mast and the rudder stay visible - all the rest belongs to our model
             var blijven = new[] { ship.m_sailObject?.transform, ship.m_mastObject?.transform, ship.m_rudderObject?.transform };
 
-            Shader waterMaskShader = null;
+            Shader valheimShader = null;
             Material valheimMateriaal = null;
             Renderer oudMasker = null;
             foreach (var r in schip.GetComponentsInChildren<Renderer>(true))
@@ -245,9 +245,9 @@ namespace Drakenschip
                 if (r.sharedMaterial != null)
                 {
                     // The piece's own shader or, failing that, the first one found
-                    if (waterMaskShader == null || r.sharedMaterial.shader.name == "Custom/Piece")
+                    if (valheimShader == null || r.sharedMaterial.shader.name == "Custom/Piece")
                     {
-                        waterMaskShader = r.sharedMaterial.shader;
+                        valheimShader = r.sharedMaterial.shader;
                         valheimMateriaal = r.sharedMaterial;
                     }
                 }
@@ -302,7 +302,7 @@ namespace Drakenschip
             Logger.LogInfo("Custom model placed: Longship " + origineel.size + " (bottom " +
                            origineel.min.y.ToString("0.00") + "), " +
                            "model " + model.size + ", scale " + schaal.ToString("0.00") +
-                           ", shader " + waterMaskShader?.name);
+                           ", shader " + valheimShader?.name);
             return true;
         }
 
@@ -418,23 +418,23 @@ namespace Drakenschip
             foreach (var l in schip.GetComponentsInChildren<Ladder>(true))
                 if (!l.transform.IsChildOf(model))
                     l.gameObject.SetActive(false);
-            var ladderS = 0;
+            var ladders = 0;
             foreach (var side in new[] { "S", "B" })
             {
-                var mast = Zoek(model, "Ladder_" + side);
+                var ladder = Zoek(model, "Ladder_" + side);
                 var doel = Zoek(model, "LadderDoel_" + side);
-                if (mast == null || doel == null) continue;
+                if (ladder == null || doel == null) continue;
                 // The target faces across the ship, away from its own side
                 var kant = schip.transform.InverseTransformPoint(doel.position);
                 doel.rotation = Quaternion.LookRotation(schip.transform.TransformDirection(
                     new Vector3(-Mathf.Sign(kant.x), 0f, 0f)));
-                mast.gameObject.layer = nietSolideLaag;
-                mast.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.3f, 1.8f, 0.8f);
-                var l = mast.gameObject.AddComponent<Ladder>();
+                ladder.gameObject.layer = nietSolideLaag;
+                ladder.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.3f, 1.8f, 0.8f);
+                var l = ladder.gameObject.AddComponent<Ladder>();
                 l.m_targetPos = doel;
                 l.m_name = "Ladder";
                 l.m_useDistance = 2.5f;
-                ladderS++;
+                ladders++;
             }
 
             // Our water mask replaces the Longship's
@@ -444,7 +444,7 @@ namespace Drakenschip
                 masker.GetComponent<Renderer>().sharedMaterial = oudMasker.sharedMaterial;
                 oudMasker.enabled = false;
             }
-            Logger.LogInfo("Fit-out: " + botsingen + " collision blocks, " + zitplekken + " seats, " + ladderS +
+            Logger.LogInfo("Fit-out: " + botsingen + " collision blocks, " + zitplekken + " seats, " + ladders +
                            " ladders, helm bench " + (stuurplek != null ? "yes" : "no") +
                            ", chest " + (longshipKist != null && kist != null ? "yes" : "no") +
                            ", water mask " + (masker != null && oudMasker != null ? "replaced" : "not replaced"));
@@ -564,14 +564,14 @@ namespace Drakenschip
             // The sail's own top; without the marker, estimated from the top of the mast
             var sailTop = ship.m_mastObject != null
                 ? Zoek(ship.m_mastObject.transform, "Sail_Top") : null;
-            var traploosY = sailTop != null
+            var raY = sailTop != null
                 ? schip.transform.InverseTransformPoint(sailTop.position).y
                 : mast.max.y - 2.4f; // fallback if the Longship ever changes
-            var yardY = Mathf.Min(mast.max.y, traploosY + MastBovenRa);
+            var topY = Mathf.Min(mast.max.y, raY + MastBovenRa);
             oudeMast.GetComponent<Renderer>().enabled = false;
             kernMast.position = schip.transform.TransformPoint(new Vector3(mast.center.x, dekY, mast.center.z));
-            kernMast.localScale = new Vector3(1f, (yardY - dekY) / schaal, 1f); // bottom at the deck, top above the yard
-            kernRa.position = schip.transform.TransformPoint(new Vector3(mast.center.x, traploosY, mast.center.z + 0.15f));
+            kernMast.localScale = new Vector3(1f, (topY - dekY) / schaal, 1f); // bottom at the deck, top above the yard
+            kernRa.position = schip.transform.TransformPoint(new Vector3(mast.center.x, raY, mast.center.z + 0.15f));
             kernRa.localScale = new Vector3((lengte + 0.5f) / schaal, 1f, 1f); // 0.25 past each yardarm
             if (ship.m_mastObject != null) kernRa.SetParent(ship.m_mastObject.transform, true); // linked to the mast
             var kernRenderer = kernMast.GetComponent<Renderer>();
@@ -588,8 +588,8 @@ namespace Drakenschip
                 kernRenderer.sharedMaterial = m;
                 kernRa.GetComponent<Renderer>().sharedMaterial = m;
             }
-            Logger.LogInfo("Corewood mast: top " + yardY.ToString("0.00") + " (Valheim " + mast.max.y.ToString("0.00") +
-                           "), yard at " + traploosY.ToString("0.00") + " (" +
+            Logger.LogInfo("Corewood mast: top " + topY.ToString("0.00") + " (Valheim " + mast.max.y.ToString("0.00") +
+                           "), yard at " + raY.ToString("0.00") + " (" +
                            (sailTop != null ? "Sail_Top" : "Sail_Top not found, estimate") + "), yard " +
                            (lengte + 0.5f).ToString("0.0") + " m, gloss from " + (kern != null ? kern.name : "not found"));
         }
@@ -658,9 +658,9 @@ namespace Drakenschip
         {
             foreach (var prefabNaam in prefabs)
             {
-                var beginpunt = Jotunn.Managers.PrefabManager.Instance.GetPrefab(prefabNaam);
-                if (beginpunt == null) continue;
-                foreach (var gevonden in beginpunt.GetComponentsInChildren<MeshRenderer>(true))
+                var prefab = Jotunn.Managers.PrefabManager.Instance.GetPrefab(prefabNaam);
+                if (prefab == null) continue;
+                foreach (var gevonden in prefab.GetComponentsInChildren<MeshRenderer>(true))
                 {
                     var m = gevonden.sharedMaterial;
                     if (m != null && m.mainTexture != null && !m.mainTexture.name.ToLower().Contains("spark"))
@@ -716,19 +716,19 @@ namespace Drakenschip
             {
                 if (mats[i] == null) continue;
                 var m = new Material(mats[i]);
-                var vectors = new List<string>();
+                var vervangen = new List<string>();
                 foreach (var prop in m.GetTexturePropertyNames())
                 {
                     var was = m.GetTexture(prop);
                     if (prop == "_MainTex" || prop == "_BaseMap" || prop == "_Albedo") // albedo only
                     {
                         m.SetTexture(prop, zeil);
-                        vectors.Add(prop + " (" + (was != null ? was.name : "empty") + ")");
+                        vervangen.Add(prop + " (" + (was != null ? was.name : "empty") + ")");
                     }
                 }
                 if (m.HasProperty("_Color")) m.color = Color.white; // tint off
                 mats[i] = m;
-                Logger.LogInfo("Sail " + pad + " [" + m.shader.name + "]: replaced " + string.Join(", ", vectors.ToArray()));
+                Logger.LogInfo("Sail " + pad + " [" + m.shader.name + "]: replaced " + string.Join(", ", vervangen.ToArray()));
             }
             r.sharedMaterials = mats;
         }
