@@ -389,7 +389,7 @@ namespace Drakenschip
                 var stoel = MaakStoel(boegPlek.gameObject, "Hold the dragon head", schip.transform.rotation, nietSolideLaag, "", 0f);
                 var boegColl = boegPlek.GetComponent<BoxCollider>();
                 boegColl.size = new Vector3(1.2f, 2f, 1.4f);
-                boegColl.center = new Vector3(0f, MastBovenRa, 0.7f);
+                boegColl.center = new Vector3(0f, 0.6f, 0.7f);
                 stoel.m_useDistance = 3f;
             }
 
@@ -627,7 +627,7 @@ namespace Drakenschip
                                            : schip.transform.InverseTransformPoint(lr.transform.TransformPoint(pos[i]));
                     // Points above the mast top and close to the mast go to the mast top
                     if (deTop != null && v.y > deTop.Value.y &&
-                        new Vector2(v.x - deTop.Value.x, v.z - deTop.Value.z).magnitude < MastBovenRa)
+                        new Vector2(v.x - deTop.Value.x, v.z - deTop.Value.z).magnitude < 0.6f)
                     {
                         var nieuw = deTop.Value + Vector3.down * 0.05f; // just below the mast top
                         pos[i] = lr.useWorldSpace ? schip.transform.TransformPoint(nieuw)
