@@ -196,7 +196,7 @@ namespace Drakenschip
             {
                 // also save as a PNG next to the plugin, for checking
                 var png = icoon.texture.EncodeToPNG();
-                System.IO.File.WriteAllBytes(
+                File.WriteAllBytes(
                     Path.Combine(Path.GetDirectoryName(Info.Location), "buildmenu_icon.png"), png);
             }
             catch (System.Exception ex)
@@ -613,7 +613,7 @@ namespace Drakenschip
             }
             var kernmast = Zoek(model, "Kernhoutmast");
             Vector3? deTop = kernmast != null && kernmast.gameObject.activeSelf
-                ? (Vector3?)schip.transform.InverseTransformPoint(kernmast.TransformPoint(Vector3.up))
+                ? schip.transform.InverseTransformPoint(kernmast.TransformPoint(Vector3.up))
                 : null; // no custom mast, the ropes stay at the Longship's place
             foreach (var lr in schip.GetComponentsInChildren<LineRenderer>(true))
             {
@@ -658,7 +658,7 @@ namespace Drakenschip
         {
             foreach (var prefabNaam in prefabs)
             {
-                var prefab = Jotunn.Managers.PrefabManager.Instance.GetPrefab(prefabNaam);
+                var prefab = PrefabManager.Instance.GetPrefab(prefabNaam);
                 if (prefab == null) continue;
                 foreach (var gevonden in prefab.GetComponentsInChildren<MeshRenderer>(true))
                 {
