@@ -10,10 +10,10 @@ namespace Drakenschip
     {
         private void Awake()
         {
-            Transform plaatwerk = transform.Find("DrakenschipModel");
-            if (plaatwerk == null)
+            Transform model = transform.Find("DrakenschipModel");
+            if (model == null)
             {
-                return; // Geen prefab met plaatwerk erin: dan is er niets te regelen.
+                return; // Geen prefab met het model erin: dan is er niets te regelen.
             }
 
             // Het uitzetten van botsvormen beïnvloedt zwaartepunt en traagheidstensor;
@@ -29,10 +29,10 @@ namespace Drakenschip
                 traagheidsrichting = natuurkunde.inertiaTensorRotation;
             }
 
-            Collider[] werfAlles = GetComponentsInChildren<Collider>(true);
-            foreach (Collider col in werfAlles)
+            Collider[] botsvormen = GetComponentsInChildren<Collider>(true);
+            foreach (Collider col in botsvormen)
             {
-                if (col.transform.IsChildOf(plaatwerk) && col.name.StartsWith("Botsing_"))
+                if (col.transform.IsChildOf(model) && col.name.StartsWith("Botsing_"))
                 {
                     // Bordstukken: alleen de botsvormen 'Botsing_*' gaan aan.
                     col.enabled = true;
