@@ -10,7 +10,7 @@ namespace Drakenschip
 
         private Container kist;
         private Quaternion dicht;
-        private Vector3 as_;
+        private Vector3 scharnier;
         private float hoek;
 
         private void Awake()
@@ -24,7 +24,7 @@ namespace Drakenschip
                 ? transform.localRotation * Vector3.Scale(filter.sharedMesh.bounds.center, transform.localScale)
                 : Vector3.forward;
             uitstulp.y = 0f;
-            as_ = Vector3.Cross(uitstulp.normalized, Vector3.up);
+            scharnier = Vector3.Cross(uitstulp.normalized, Vector3.up);
         }
 
         private void Update()
@@ -35,7 +35,7 @@ namespace Drakenschip
             }
             float doel = kist.IsInUse() ? OpenHoek : 0f;
             hoek = Mathf.MoveTowards(hoek, doel, Snelheid * Time.deltaTime);
-            transform.localRotation = Quaternion.AngleAxis(hoek, as_) * dicht;
+            transform.localRotation = Quaternion.AngleAxis(hoek, scharnier) * dicht;
         }
     }
 }
