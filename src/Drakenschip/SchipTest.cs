@@ -226,18 +226,18 @@ namespace Drakenschip
                 {
                     var materiaal = deelNr < deel.sharedMaterials.Length && deel.sharedMaterials[deelNr] != null
                         ? deel.sharedMaterials[deelNr].name : "none";
-                    var lijsten = mesh.GetTriangles(deelNr);
-                    var gebruikt = lijsten.Distinct().Select(i => punten[i]).ToArray();
+                    var driehoeken = mesh.GetTriangles(deelNr);
+                    var gebruikt = driehoeken.Distinct().Select(i => punten[i]).ToArray();
                     if (gebruikt.Length == 0) continue;
 
                     var laag = gebruikt.Aggregate(Vector3.Min);
                     var hoog = gebruikt.Aggregate(Vector3.Max);
                     verslag.Add(string.Format("  {0} part {1} [{2}]: {3} triangles, from {4} to {5}",
-                        deel.name, deelNr, materiaal, lijsten.Length / 3, laag, hoog));
+                        deel.name, deelNr, materiaal, driehoeken.Length / 3, laag, hoog));
 
                     obj.Append(string.Format("g {0}_{1}_{2}\n", deel.name.Replace(' ', '_'), deelNr, materiaal.Replace(' ', '_')));
-                    for (int i = 0; i < lijsten.Length; i += 3)
-                        obj.Append(string.Format("f {0} {1} {2}\n", basis + lijsten[i], basis + lijsten[i + 1], basis + lijsten[i + 2]));
+                    for (int i = 0; i < driehoeken.Length; i += 3)
+                        obj.Append(string.Format("f {0} {1} {2}\n", basis + driehoeken[i], basis + driehoeken[i + 1], basis + driehoeken[i + 2]));
                 }
 
                 basis += punten.Length;
@@ -468,13 +468,13 @@ namespace Drakenschip
         // Zet het schip op diep water bij de speler, met de boeg van de oever af of in een willekeurige richting.
         private static GameObject ZetSchipNeer(bool vanOeverWeg)
         {
-            var baas = Player.m_localPlayer;
-            if (baas == null) { Meld("Load a world first."); return null; }
+            var speler = Player.m_localPlayer;
+            if (speler == null) { Meld("Load a world first."); return null; }
 
-            var plek = ZoekWater(baas.transform.position);
+            var plek = ZoekWater(speler.transform.position);
             if (plek == null) { Meld("No deep water found within 60 m. Stand at the edge of a lake or the sea."); return null; }
 
-            var richting = (plek.Value - baas.transform.position); richting.y = 0;
+            var richting = plek.Value - speler.transform.position; richting.y = 0;
             var draai = vanOeverWeg ? Quaternion.LookRotation(richting.normalized) : Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0);
             return UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("Drakenschip"), plek.Value, draai);
         }
