@@ -25,23 +25,23 @@ namespace Drakenschip
 
         private const float SecondenPerShot = 5f;
         private const int BeeldenPerHoek = 4;
-        private static readonly (string Naam, Func<float, Vector3> Pos, Func<float, Vector3> Blik)[] Shots = new[]
+        private static readonly (string Naam, Func<float, Vector3> Pos, Func<float, Vector3> Blik)[] Shots =
         {
             ("orbit",
-                (Func<float, Vector3>)(t => Quaternion.Euler(0, t * 360f, 0) * new Vector3(0f, 4f, 14f)),
-                (Func<float, Vector3>)(t => new Vector3(0f, 1.5f, 0f))),
+                t => Quaternion.Euler(0, t * 360f, 0) * new Vector3(0f, 4f, 14f),
+                t => new Vector3(0f, 1.5f, 0f)),
             ("follow",
-                (Func<float, Vector3>)(t => new Vector3(Mathf.Sin(t * 6f) * 1.5f, 4f, -13f)),
-                (Func<float, Vector3>)(t => new Vector3(0f, 1.5f, 4f))),
+                t => new Vector3(Mathf.Sin(t * 6f) * 1.5f, 4f, -13f),
+                t => new Vector3(0f, 1.5f, 4f)),
             ("along_hull",
-                (Func<float, Vector3>)(t => new Vector3(5f, 1.3f, Mathf.Lerp(-11f, 11f, t))),
-                (Func<float, Vector3>)(t => new Vector3(0f, 1f, Mathf.Lerp(-9f, 9f, t)))),
+                t => new Vector3(5f, 1.3f, Mathf.Lerp(-11f, 11f, t)),
+                t => new Vector3(0f, 1f, Mathf.Lerp(-9f, 9f, t))),
             ("deck",
-                (Func<float, Vector3>)(t => new Vector3(Mathf.Sin(t * 4f) * 0.8f, 3.2f, -7f)),
-                (Func<float, Vector3>)(t => new Vector3(0f, 1.2f, 5f))),
+                t => new Vector3(Mathf.Sin(t * 4f) * 0.8f, 3.2f, -7f),
+                t => new Vector3(0f, 1.2f, 5f)),
             ("far_away",
-                (Func<float, Vector3>)(t => Quaternion.Euler(0, 40f + t * 60f, 0) * new Vector3(0f, 8f, 45f)),
-                (Func<float, Vector3>)(t => new Vector3(0f, 2f, 0f))),
+                t => Quaternion.Euler(0, 40f + t * 60f, 0) * new Vector3(0f, 8f, 45f),
+                t => new Vector3(0f, 2f, 0f)),
         };
 
         // Foto's, vormen, video en een verslag in één keer.
@@ -138,7 +138,6 @@ namespace Drakenschip
         // Mast, ra en zeilen beschreven voor het verslag.
         private static IEnumerable<string> Beschrijf(GameObject schip)
         {
-            schip.transform.Find("DrakenschipModel");
             float zee = schip.transform.position.y;
 
             foreach (var naam in new[] { "Kernhoutmast", "Kernhoutra" })
@@ -210,7 +209,7 @@ namespace Drakenschip
                     verslag.Add(deel.name + " (skinned): " + mesh.vertexCount + " vertices, bones: "
                         + string.Join(", ", kronkel.bones.Select(b => b != null ? b.name : "-")));
                 }
-                else if (deel is MeshRenderer stijf && (deDraak || (hetSchip && deel.enabled)))
+                else if (deel is MeshRenderer && (deDraak || (hetSchip && deel.enabled)))
                 {
                     var filter = deel.GetComponent<MeshFilter>();
                     mesh = filter != null ? filter.sharedMesh : null;
