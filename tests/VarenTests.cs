@@ -12,7 +12,7 @@ namespace Drakenschip.Tests
         public void AlleenDeBotsvormenVanHetModelEnDeWerkstukkenBotsen()
         {
             var prefab = Haven.Start();
-            Haven.Deel(prefab, "Romp").gameObject.AddComponent<BoxCollider>(); // een botsvorm van het plaatwerk zelf
+            Haven.Deel(prefab, "Romp").gameObject.AddComponent<BoxCollider>(); // een botsvorm van het model zelf
             var schip = Haven.Plaats(prefab);
 
             var botsvormen = schip.GetComponentsInChildren<Collider>(true);
